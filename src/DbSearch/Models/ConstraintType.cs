@@ -1,0 +1,7 @@
+namespace DbSearch.Models
+{
+	public enum ConstraintType
+	{
+		PrimaryKey, ForeignKey, Unique, Default, Check
+	}
+}

@@ -1,0 +1,7 @@
+namespace DbSearch.Models
+{
+	public enum DbObjectType
+	{
+		Schema, Table, Column
+	}
+}
