@@ -149,7 +149,7 @@ namespace DbSearch
 			try
 			{
 				// Navigate to the URL which label is specified.
-				Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+				Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
 			}
 			catch (Exception ex)
 			{
