@@ -47,9 +47,8 @@ namespace DBSearch {
         private void Search_Click(object sender, RoutedEventArgs e) {
             ControlsEnabled(false);
 
-            // Single quotes are doubled here and in the value passed to the search, so the search
-            // receives the escaped text.
-            Connector.Logger.LogInformation("Begin async search of " + SearchCriteria.Text.Replace("'", "''"));
+            // The value is passed as it is: the search sends it as a parameter.
+            Connector.Logger.LogInformation("Begin async search of " + SearchCriteria.Text);
 
             ProgressRunning.IsIndeterminate = true;
             // Without a chosen type the controls are restored at once and no search starts.
@@ -67,7 +66,7 @@ namespace DBSearch {
             _start = DateTime.Now;
             RequiredTime.Content = "";
             ProcessState.Content = "";
-            this._connector.SearchValueAsync(columnType, DotNetTypes.IsChecked.HasValue? DotNetTypes.IsChecked.Value : false, SearchCriteria.Text.Replace("'", "''"), LikeSearch.IsChecked.HasValue? LikeSearch.IsChecked.Value : false,
+            this._connector.SearchValueAsync(columnType, DotNetTypes.IsChecked.HasValue? DotNetTypes.IsChecked.Value : false, SearchCriteria.Text, LikeSearch.IsChecked.HasValue? LikeSearch.IsChecked.Value : false,
                 ProgressChanged, RunWorkerCompleted);
             Connector.Logger.LogInformation("End search method");
         }
