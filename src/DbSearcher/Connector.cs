@@ -128,13 +128,7 @@ namespace DBSearch {
         private DbConnection OpenConnection() {
             DbConnection connection = this._factory.CreateConnection();
             connection.ConnectionString = this._connectionString;
-            try {
-                connection.Open();
-            }
-            catch {
-                connection.Dispose();
-                throw;
-            }
+            connection.Open();
             return connection;
         }
 
