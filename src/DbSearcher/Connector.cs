@@ -77,8 +77,11 @@ namespace DBSearch {
                         if (row["DataType"].ToString() == columnType)
                             types.Add(row["TypeName"].ToString());
 
-                // The matching columns, grouped by table in the order of the schema.
-                Dictionary<string, List<string>> columnsOf = new Dictionary<string, List<string>>();
+                DbCommandBuilder builder = this._factory.CreateCommandBuilder();
+                string comparison = likeSearch ? " LIKE @value" : " = @value";
+                // The conditions on the matching columns, by table in the order of the schema;
+                // each table is { schema.table, its quoted name }.
+                Dictionary<string, List<string>> conditionsOf = new Dictionary<string, List<string>>();
                 List<string[]> tables = new List<string[]>();
                 foreach (DataRow row in connection.GetSchema("Columns").Rows) {
                     if (!string.Equals(row["TABLE_CATALOG"].ToString(), connection.Database, StringComparison.OrdinalIgnoreCase)
@@ -86,33 +89,26 @@ namespace DBSearch {
                         continue;
                     if (!types.Contains(row["DATA_TYPE"].ToString()))
                         continue;
-                    string[] table = new string[] { row["TABLE_SCHEMA"].ToString(), row["TABLE_NAME"].ToString() };
-                    string key = table[0] + "." + table[1];
-                    if (!columnsOf.ContainsKey(key)) {
-                        columnsOf[key] = new List<string>();
-                        tables.Add(table);
+                    string schema = row["TABLE_SCHEMA"].ToString();
+                    string table = row["TABLE_NAME"].ToString();
+                    string name = schema + "." + table;
+                    if (!conditionsOf.ContainsKey(name)) {
+                        conditionsOf[name] = new List<string>();
+                        tables.Add(new string[] { name, builder.QuoteIdentifier(schema) + "." + builder.QuoteIdentifier(table) });
                     }
-                    columnsOf[key].Add(row["COLUMN_NAME"].ToString());
+                    conditionsOf[name].Add(builder.QuoteIdentifier(row["COLUMN_NAME"].ToString()) + comparison);
                 }
 
-                DbCommandBuilder builder = this._factory.CreateCommandBuilder();
-                string comparison = likeSearch ? " LIKE @value" : " = @value";
                 int tablesDone = 0;
                 foreach (string[] table in tables) {
-                    string key = table[0] + "." + table[1];
-                    List<string> conditions = new List<string>();
-                    foreach (string column in columnsOf[key])
-                        conditions.Add(builder.QuoteIdentifier(column) + comparison);
-
                     using (DbCommand command = connection.CreateCommand()) {
-                        command.CommandText = "SELECT * FROM " + builder.QuoteIdentifier(table[0]) + "." + builder.QuoteIdentifier(table[1])
-                            + " WHERE " + string.Join(" OR ", conditions.ToArray());
+                        command.CommandText = "SELECT * FROM " + table[1] + " WHERE " + string.Join(" OR ", conditionsOf[table[0]].ToArray());
                         DbParameter parameter = command.CreateParameter();
                         parameter.ParameterName = "@value";
                         parameter.Value = likeSearch ? "%" + value + "%" : value;
                         command.Parameters.Add(parameter);
 
-                        DataTable found = new DataTable(key);
+                        DataTable found = new DataTable(table[0]);
                         using (DbDataReader reader = command.ExecuteReader())
                             found.Load(reader);
                         if (found.Rows.Count > 0)
