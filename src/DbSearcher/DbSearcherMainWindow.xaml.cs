@@ -73,7 +73,11 @@ namespace DBSearch {
 
         void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             // Runs once the background search ends; e.Result must be a DataSet, and a failed
-            // search surfaces here when Result is read.
+            // search surfaces here when Result is read, after the controls are restored.
+            if (e.Error != null) {
+                ProgressRunning.IsIndeterminate = false;
+                ControlsEnabled(true);
+            }
             this._result = (DataSet)e.Result;
             TableResult.DataContext = this._result.Tables;
             // Selecting the first table fills the grid through the selection handler; with no
