@@ -44,7 +44,7 @@ ORDER BY 2, 1;
                         {
                             var dbConstraint = new DbConstraint
                             {
-                                ConstraintName = ((string)dataReader["ConstraintName"]).ToUpper(),
+                                ConstraintName = (string)dataReader["ConstraintName"],
                                 SchemaName = (string)dataReader["SchemaName"],
                                 TableName = (string)dataReader["TableName"],
                                 ColumnName = (string)dataReader["ColumnName"],
