@@ -114,10 +114,11 @@ ORDER BY 2, 1;
 
             tbOutput.Text = ScriptString;
 
-            // An empty script means every constraint already follows the pattern; Execute stays
+            // An empty script means every constraint already follows the pattern; Execute is
             // disabled.
             if (string.IsNullOrEmpty(ScriptString))
             {
+                btnExecuteScript.IsEnabled = false;
                 MessageBox.Show("There is nothing to fix.");
                 return;
             }
