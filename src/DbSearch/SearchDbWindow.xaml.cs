@@ -70,8 +70,8 @@ namespace DbSearch
         }
 
         /// <summary>
-        /// Lists matching schemas, tables and columns. The row that hits the limit is still printed
-        /// before the loop stops, so output can show one line more than the count.
+        /// Lists matching schemas, tables and columns. Like the data search, it checks the limit
+        /// before printing, so the output never shows more lines than the count.
         /// </summary>
         private void SearchInStructure(SqlConnection sqlConnection, StringBuilder sbOutput, ref int resultsFound, ref bool additionalResults)
         {
@@ -79,8 +79,6 @@ namespace DbSearch
 
             foreach (var dbObject in dbObjectList)
             {
-                sbOutput.AppendFormat("Found: {0} {1}\r\n", dbObject.ObjectType, dbObject.FullName);
-
                 // Equality, not greater-than: this relies on resultsFound never exceeding the
                 // limit, which holds because both searches stop at it.
                 if (resultsFound == Settings.Instance.SearchResultsLimit)
@@ -89,6 +87,7 @@ namespace DbSearch
                     additionalResults = true;
                     break;
                 }
+                sbOutput.AppendFormat("Found: {0} {1}\r\n", dbObject.ObjectType, dbObject.FullName);
                 resultsFound++;
             }
         }
