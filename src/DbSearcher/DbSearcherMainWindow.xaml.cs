@@ -74,10 +74,8 @@ namespace DBSearch {
         void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             // Runs once the background search ends; e.Result must be a DataSet, and a failed
             // search surfaces here when Result is read, after the controls are restored.
-            if (e.Error != null) {
-                ProgressRunning.IsIndeterminate = false;
-                ControlsEnabled(true);
-            }
+            ProgressRunning.IsIndeterminate = false;
+            ControlsEnabled(true);
             this._result = (DataSet)e.Result;
             TableResult.DataContext = this._result.Tables;
             // Selecting the first table fills the grid through the selection handler; with no
@@ -85,8 +83,6 @@ namespace DBSearch {
             if (_result.Tables.Count > 0)
                 TableResult.SelectedIndex = 0;
             RequiredTime.Content = string.Format(@"Search time: {0:hh\:mm\:ss\:ffff}", (DateTime.Now - _start));
-            ProgressRunning.IsIndeterminate = false;
-            ControlsEnabled(true);
         }
 
         void ProgressChanged(object sender, ProgressChangedEventArgs e) {
