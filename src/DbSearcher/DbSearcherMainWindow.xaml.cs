@@ -95,9 +95,9 @@ namespace DBSearch {
                 return;
             int max = (int)userObjects[0];
             int current = (int)userObjects[1];
-            // Multiplying before dividing by max gives the share, e.g. 3 of 12 tables gives 100 /
-            // 12 * 3 = 25.00%.
-            double percentDone = 100d / (int)max * current;
+            // Dividing 100 by max first gives the share of one table, e.g. 3 of 12 tables gives
+            // 100 / 12 * 3 = 25.00%.
+            double percentDone = 100d / max * current;
             ProcessState.Content = string.Format("{0}/{1} tables done ({2:0.00}%)", current, max, percentDone);
 
         }
